@@ -1,0 +1,111 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+// The programs share one registry entry, one desktop and the product process names, so the tests
+// run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BraroTec.Tests
+{
+    internal static class TestSupport
+    {
+        internal const string UninstallRegistryPath = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\BraroTec.Zenviza";
+
+        /// <summary>
+        /// The built programs that the test project references are copied beside the tests.
+        /// </summary>
+        internal static string Built(string fileName)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
+        }
+
+        internal static string NewFolder(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "brarotec-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>
+        /// A folder laid out as the setup leaves an install: the programs, the gui_foundation
+        /// placeholders and the marker. Each file named in programs is copied from the built one.
+        /// </summary>
+        internal static string LayOutInstall(params string[] programs)
+        {
+            string root = NewFolder("install");
+            foreach (string program in programs) File.Copy(Built(program), Path.Combine(root, program));
+            foreach (string part in new[] { "static/index.html", "webview2_host/BraroTecWebView2Host.exe", "native_shell/BraroTecNativeShell.exe" })
+            {
+                string path = Path.Combine(root, "gui_foundation", part);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, "placeholder");
+            }
+            File.WriteAllText(Path.Combine(root, "installed_by_setup.json"), "{\"product\":\"BraroTec for Zenviza\",\"user_data\":\"preserve-outside-install-root\"}");
+            return root;
+        }
+
+        internal static Process Start(string executable, string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(executable, arguments);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.WorkingDirectory = Path.GetDirectoryName(executable);
+            return Process.Start(info);
+        }
+
+        /// <summary>
+        /// Runs a program to its end and returns its exit code; a program still running at the
+        /// time limit is killed and fails the test.
+        /// </summary>
+        internal static int Run(string executable, string arguments, int timeoutMilliseconds)
+        {
+            using (Process process = Start(executable, arguments))
+            {
+                process.OutputDataReceived += delegate { };
+                process.ErrorDataReceived += delegate { };
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                if (!process.WaitForExit(timeoutMilliseconds))
+                {
+                    process.Kill();
+                    Assert.True(false, Path.GetFileName(executable) + " " + arguments + " did not end in time.");
+                }
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        internal static bool WaitUntil(Func<bool> condition, int timeoutMilliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMilliseconds) return false;
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        internal static string ReadShared(string path)
+        {
+            if (!File.Exists(path)) return "";
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        internal static string LocalData(params string[] parts)
+        {
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            foreach (string part in parts) path = Path.Combine(path, part);
+            return path;
+        }
+    }
+}

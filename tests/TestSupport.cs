@@ -1,8 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 // The programs share one registry entry, one desktop and the product process names, so the tests
@@ -73,7 +77,7 @@ namespace BraroTec.Tests
                 if (!process.WaitForExit(timeoutMilliseconds))
                 {
                     process.Kill();
-                    Assert.True(false, Path.GetFileName(executable) + " " + arguments + " did not end in time.");
+                    Assert.Fail(Path.GetFileName(executable) + " " + arguments + " did not end in time.");
                 }
                 process.WaitForExit();
                 return process.ExitCode;
@@ -106,6 +110,75 @@ namespace BraroTec.Tests
             string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             foreach (string part in parts) path = Path.Combine(path, part);
             return path;
+        }
+
+        /// <summary>
+        /// Runs a program's code on this thread while its modal windows are open: every 200 ms each
+        /// open window is handed to handle, which may click or close it.
+        /// </summary>
+        internal static T WithWindows<T>(Action<Form> handle, Func<T> run)
+        {
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            {
+                timer.Interval = 200;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        if (form.Visible) handle(form);
+                    }
+                };
+                timer.Start();
+                return run();
+            }
+        }
+
+        internal static void Click(Control parent, string text)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                Button button = control as Button;
+                if (button != null && button.Text == text) { button.PerformClick(); return; }
+                Click(control, text);
+            }
+        }
+
+        /// <summary>
+        /// The machine's python3 serves a folder over HTTPS on 127.0.0.1 with a certificate made
+        /// for the test, which only this process trusts.
+        /// </summary>
+        internal sealed class HttpsFolderServer : IDisposable
+        {
+            private readonly Process server;
+            internal readonly string BaseUrl;
+
+            internal HttpsFolderServer(string folder)
+            {
+                string keys = NewFolder("tls");
+                string key = Path.Combine(keys, "key.pem");
+                string certificate = Path.Combine(keys, "cert.pem");
+                Assert.Equal(0, Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost -keyout \"" + key + "\" -out \"" + certificate + "\"", 60000));
+                byte[] trusted = new X509Certificate2(certificate).GetRawCertData();
+                ServicePointManager.ServerCertificateValidationCallback = (sender, presented, chain, errors) => presented != null && presented.GetRawCertData().SequenceEqual(trusted);
+                const string script = "import http.server,ssl,sys,os\n" +
+                    "os.chdir(sys.argv[1])\n" +
+                    "s=http.server.ThreadingHTTPServer(('127.0.0.1',0),http.server.SimpleHTTPRequestHandler)\n" +
+                    "c=ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER);c.load_cert_chain(sys.argv[2],sys.argv[3])\n" +
+                    "s.socket=c.wrap_socket(s.socket,server_side=True)\n" +
+                    "print(s.server_address[1],flush=True)\n" +
+                    "s.serve_forever()\n";
+                File.WriteAllText(Path.Combine(keys, "serve.py"), script);
+                server = Start("python3", "\"" + Path.Combine(keys, "serve.py") + "\" \"" + folder + "\" \"" + certificate + "\" \"" + key + "\"");
+                BaseUrl = "https://localhost:" + server.StandardOutput.ReadLine().Trim() + "/";
+                server.BeginErrorReadLine();
+            }
+
+            public void Dispose()
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
+                if (!server.HasExited) server.Kill();
+                server.Dispose();
+            }
         }
     }
 }

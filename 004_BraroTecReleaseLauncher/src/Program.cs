@@ -93,7 +93,7 @@ namespace BraroTec.ReleaseLauncher
                     }
                     if (transition == InstanceTransitionResult.TimedOut)
                     {
-                        MessageBox.Show(LocalizeLauncherText("이전 BraroTec — Szwego가 시작 또는 종료 중입니다. 잠시 후 다시 실행해 주세요."), AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        MessageBox.Show(LocalizeLauncherText("이전 BraroTec — Zenviza가 시작 또는 종료 중입니다. 잠시 후 다시 실행해 주세요."), AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return 0;
                     }
                     // The wait granted ownership, so the finally block has to release it.
@@ -441,7 +441,7 @@ namespace BraroTec.ReleaseLauncher
             if (normalized == "zh-tw" || normalized == "zh-hant-tw")
             {
                 return message
-                    .Replace("이전 BraroTec — Szwego가 시작 또는 종료 중입니다. 잠시 후 다시 실행해 주세요.", "BraroTec — Zenviza 正在啟動或關閉，請稍後再試。")
+                    .Replace("이전 BraroTec — Zenviza가 시작 또는 종료 중입니다. 잠시 후 다시 실행해 주세요.", "BraroTec — Zenviza 正在啟動或關閉，請稍後再試。")
                     .Replace("BraroTec — Zenviza could not start or closed with an error.", "BraroTec — Zenviza 無法啟動，或因發生錯誤而關閉。")
                     .Replace("BraroTec — Zenviza could not start.", "無法啟動 BraroTec — Zenviza。")
                     .Replace("BraroTec packaged runtime was not found.", "找不到 BraroTec 隨附的執行環境。")
@@ -455,7 +455,7 @@ namespace BraroTec.ReleaseLauncher
             if (normalized.StartsWith("ru-", StringComparison.Ordinal)) language = "ru";
             if (!string.Equals(language, "ru", StringComparison.OrdinalIgnoreCase)) return message;
             return message
-                .Replace("이전 BraroTec — Szwego가 시작 또는 종료 중입니다. 잠시 후 다시 실행해 주세요.", "BraroTec — Zenviza ещё запускается или завершает работу. Повторите попытку через несколько секунд.")
+                .Replace("이전 BraroTec — Zenviza가 시작 또는 종료 중입니다. 잠시 후 다시 실행해 주세요.", "BraroTec — Zenviza ещё запускается или завершает работу. Повторите попытку через несколько секунд.")
                 .Replace("BraroTec — Zenviza could not start or closed with an error.", "Не удалось запустить BraroTec — Zenviza, либо приложение завершило работу с ошибкой.")
                 .Replace("BraroTec — Zenviza could not start.", "Не удалось запустить BraroTec — Zenviza.")
                 .Replace("BraroTec packaged runtime was not found.", "Среда выполнения BraroTec не найдена.")

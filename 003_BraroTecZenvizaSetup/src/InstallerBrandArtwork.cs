@@ -14,7 +14,7 @@ namespace BraroTec.Zenviza.Setup
     internal static class InstallerBrandArtwork
     {
         internal const string ResourceName = "BraroTec.Brand.Horizontal.Dark.png";
-        private const string ApprovedSha256 = "2600ef6a6df5cbc31b667daa6b6e64feec7b2ba2eecd8d7987bbf12c7181f4cd";
+        private const string ApprovedSha256 = "e64ea643fd7d82e609e37f51b8e55959666e17ca6bdf1c542128973ede85d17c";
 
         internal static Image Load()
         {

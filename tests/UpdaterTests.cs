@@ -269,7 +269,7 @@ namespace BraroTec.Tests
                     SignedUpdateManifest manifest = ManifestVerifier.Parse(new JavaScriptSerializer().Serialize(payload), out error);
                     Assert.True(manifest != null, error);
                     // A refused file ends in the failure message box, which the test closes.
-                    return TestSupport.WithWindows(form => { if (!(form is Form && form.GetType().Name == "DownloadProgressForm")) form.Close(); },
+                    return TestSupport.WithWindows(form => { if (!(form is DownloadProgressForm)) form.Close(); },
                         () => DownloadProgressForm.Download(manifest, "en", "1.1.8"));
                 };
 

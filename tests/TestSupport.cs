@@ -145,7 +145,8 @@ namespace BraroTec.Tests
 
         /// <summary>
         /// The machine's python3 serves a folder over HTTPS on 127.0.0.1 with a certificate made
-        /// for the test, which only this process trusts.
+        /// for the test, which only this process trusts. A URL ending in "?slow" is sent 4 KiB
+        /// each 0.2 s.
         /// </summary>
         internal sealed class HttpsFolderServer : IDisposable
         {
@@ -160,9 +161,12 @@ namespace BraroTec.Tests
                 Assert.Equal(0, Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost -keyout \"" + key + "\" -out \"" + certificate + "\"", 60000));
                 byte[] trusted = new X509Certificate2(certificate).GetRawCertData();
                 ServicePointManager.ServerCertificateValidationCallback = (sender, presented, chain, errors) => presented != null && presented.GetRawCertData().SequenceEqual(trusted);
-                const string script = "import http.server,ssl,sys,os\n" +
+                const string script = "import http.server,ssl,sys,os,time\n" +
                     "os.chdir(sys.argv[1])\n" +
-                    "s=http.server.ThreadingHTTPServer(('127.0.0.1',0),http.server.SimpleHTTPRequestHandler)\n" +
+                    "class H(http.server.SimpleHTTPRequestHandler):\n" +
+                    "    def copyfile(self,i,o):\n" +
+                    "        for b in iter(lambda:i.read(4096),b''): o.write(b); time.sleep(0.2 if self.path.endswith('?slow') else 0)\n" +
+                    "s=http.server.ThreadingHTTPServer(('127.0.0.1',0),H)\n" +
                     "c=ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER);c.load_cert_chain(sys.argv[2],sys.argv[3])\n" +
                     "s.socket=c.wrap_socket(s.socket,server_side=True)\n" +
                     "print(s.server_address[1],flush=True)\n" +

@@ -255,6 +255,8 @@ namespace BraroTec.Tests
             File.WriteAllBytes(Path.Combine(served, "BraroTecZenvizaSetup.exe"), executable);
             byte[] text = Encoding.ASCII.GetBytes("not an executable");
             File.WriteAllBytes(Path.Combine(served, "notes.exe"), text);
+            string staged = Path.Combine(UpdateState.StateDirectory, "downloads", "BraroTecZenvizaSetup.exe");
+            bool closeMidway = false;
             using (TestSupport.HttpsFolderServer server = new TestSupport.HttpsFolderServer(served))
             {
                 Func<string, byte[], Action<Dictionary<string, object>>, string> download = (name, bytes, change) =>
@@ -268,8 +270,9 @@ namespace BraroTec.Tests
                     string error;
                     SignedUpdateManifest manifest = ManifestVerifier.Parse(new JavaScriptSerializer().Serialize(payload), out error);
                     Assert.True(manifest != null, error);
-                    // A refused file ends in the failure message box, which the test closes.
-                    return TestSupport.WithWindows(form => { if (!(form is DownloadProgressForm)) form.Close(); },
+                    // A refused file ends in the failure message box, which the test closes; with
+                    // closeMidway the download window is closed too, once bytes are arriving.
+                    return TestSupport.WithWindows(form => { if (!(form is DownloadProgressForm) || closeMidway && File.Exists(staged + ".partial")) form.Close(); },
                         () => DownloadProgressForm.Download(manifest, "en", "1.1.8"));
                 };
 
@@ -282,6 +285,13 @@ namespace BraroTec.Tests
                 Assert.Null(download("BraroTecZenvizaSetup.exe", executable, payload => payload["latest_version"] = "1.2.0"));
                 Assert.Null(download("notes.exe", text, payload => { }));
                 Assert.False(File.Exists(Path.Combine(UpdateState.StateDirectory, "downloads", "notes.exe")));
+
+                // Closed from the title bar mid-download: the download stops and stages nothing.
+                File.Delete(staged);
+                File.Delete(staged + ".partial");
+                closeMidway = true;
+                Assert.Null(download("BraroTecZenvizaSetup.exe", executable, payload => payload["download_url"] += "?slow"));
+                Assert.False(TestSupport.WaitUntil(() => File.Exists(staged), 3000));
             }
         }
 

@@ -100,6 +100,12 @@ namespace BraroTec.Zenviza.Updater
             footer.Controls.Add(cancel);
             // Lets Esc go through the same cancel path as a click.
             CancelButton = cancel;
+            // The title-bar close asks the worker to stop too, and the dialog stays open until
+            // DownloadCompleted closes it, so nothing runs on after Download has returned.
+            FormClosing += delegate(object sender, FormClosingEventArgs e)
+            {
+                if (worker != null && worker.IsBusy) { worker.CancelAsync(); e.Cancel = true; }
+            };
 
             Panel content = new Panel();
             content.Location = new Point(0, UpdatePalette.Scale(96));

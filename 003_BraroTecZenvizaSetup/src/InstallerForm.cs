@@ -964,10 +964,16 @@ namespace BraroTec.Zenviza.Setup {
                     dialog.SelectedPath = currentDirectory;
                 } else {
                     string parentDirectory = currentDirectory;
-                    while (!string.IsNullOrEmpty(parentDirectory)
-                        && !Directory.Exists(parentDirectory)) {
-                        // Path.GetDirectoryName returns null at a root, which ends the loop.
-                        parentDirectory = Path.GetDirectoryName(parentDirectory);
+                    try {
+                        while (!string.IsNullOrEmpty(parentDirectory)
+                            && !Directory.Exists(parentDirectory)) {
+                            // Path.GetDirectoryName returns null at a root, which ends the loop.
+                            parentDirectory = Path.GetDirectoryName(parentDirectory);
+                        }
+                    }
+                    catch (ArgumentException) {
+                        // A path with characters not allowed in paths has no ancestor to open at.
+                        parentDirectory = null;
                     }
                     if (!string.IsNullOrEmpty(parentDirectory)) {
                         dialog.SelectedPath = parentDirectory;
@@ -1091,7 +1097,8 @@ namespace BraroTec.Zenviza.Setup {
             }
 
             installationInProgress = true;
-            statusLabel.Text = text.Preparing;
+            statusLabel.Text = operationMode == InstallOperationMode.Reinstall ? text.ReinstallPreparing
+                : operationMode == InstallOperationMode.Update ? text.UpdatePreparing : text.Preparing;
             progress.StartActivity();
             ShowPage(4);
 

@@ -26,10 +26,10 @@ namespace BraroTec.Zenviza.Setup
             timer.Interval = 32;
             timer.Tick += delegate
             {
-                // The offset wraps at Width plus the scaled 120, so the segment fully leaves the
-                // right edge before restarting. For example, width 300 with Scale(120) at 120
-                // wraps at 420.
-                offset = (offset + InstallerPalette.Scale(6)) % Math.Max(1, Width + InstallerPalette.Scale(120));
+                // The offset wraps at Width plus the scaled 120 or the segment width if that is
+                // more, so the segment fully leaves the right edge before restarting. For example,
+                // width 300 with Scale(120) at 120 wraps at 420, and width 600 wraps at 800.
+                offset = (offset + InstallerPalette.Scale(6)) % Math.Max(1, Width + Math.Max(InstallerPalette.Scale(120), Width / 3));
                 Invalidate();
             };
         }

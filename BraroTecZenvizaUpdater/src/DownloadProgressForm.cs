@@ -200,7 +200,7 @@ namespace BraroTec.Zenviza.Updater
             if (File.Exists(partial)) File.Delete(partial);
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(manifest.DownloadUrl);
             req.Method = "GET";
-            req.UserAgent = "BraroTec-for-Zenviza-Updater/1.1.9";
+            req.UserAgent = "BraroTec-for-Zenviza-Updater/" + Program.UpdaterVersion;
             req.Timeout = 15000;
             req.ReadWriteTimeout = 30000;
             long total = 0;
@@ -247,7 +247,7 @@ namespace BraroTec.Zenviza.Updater
             // executable.
             if (signature[0] != 0x4D || signature[1] != 0x5A) throw new InvalidDataException("The update file is not a Windows executable.");
             FileVersionInfo info = FileVersionInfo.GetVersionInfo(partial);
-            if (!string.Equals(info.ProductName, "BraroTec for Zenviza", StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("The update executable product identity does not match.");
+            if (!string.Equals(info.ProductName, Program.ProductDisplayName, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("The update executable product identity does not match.");
             // An empty ProductVersion skips this check. The product name above is still required.
             if (!string.IsNullOrEmpty(info.ProductVersion) && VersionUtil.Compare(info.ProductVersion, manifest.LatestVersion) != 0) throw new InvalidDataException("The update executable version does not match the signed manifest.");
             // File.Move throws if the target exists, so an earlier copy is removed first.
@@ -282,7 +282,7 @@ namespace BraroTec.Zenviza.Updater
             if (e.Error != null)
             {
                 UpdateLog.Write("download-failed", e.Error.ToString());
-                MessageBox.Show(localized.DownloadFailed + Environment.NewLine + Environment.NewLine + e.Error.Message, "BraroTec for Zenviza", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(localized.DownloadFailed + Environment.NewLine + Environment.NewLine + e.Error.Message, Program.ProductDisplayName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 downloadedPath = null; DialogResult = DialogResult.Cancel; Close(); return;
             }
             status.Text = localized.Preparing;

@@ -356,8 +356,7 @@ namespace BraroTec.Zenviza.Updater
                 && ShouldOfferUpdate("1.1.9", 38L, "1.1.9", 39L)
                 && !ShouldOfferUpdate("1.1.9", 38L, "1.1.9", 38L)
                 && !ShouldOfferUpdate("1.1.9", 38L, "1.1.9", 37L)
-                && !ShouldOfferUpdate("1.1.9", 38L, "1.1.7", 99L)
-                && ShouldOfferUpdate("1.1.9", 38L, "1.1.9", 39L);
+                && !ShouldOfferUpdate("1.1.9", 38L, "1.1.7", 99L);
             result["status"] = pass ? "PASS" : "FAIL";
             result["revision"] = "PATCH486R7R4R3_AUTOMATIC_UPDATE_CLIENT_V4";
             result["product"] = ProductDisplayName;

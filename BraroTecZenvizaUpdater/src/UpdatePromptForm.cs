@@ -290,26 +290,24 @@ namespace BraroTec.Zenviza.Updater
                 TextRenderer.DrawText(g, text.ScopeBadge, badgeFont, badge, Color.FromArgb(206, 219, 238), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             }
 
-            int x = UpdatePalette.Scale(206);
-            int firstY = UpdatePalette.Scale(86);
-            int stepGap = UpdatePalette.Scale(45);
+            int firstY = UpdatePalette.Scale(206);
+            int stepGap = UpdatePalette.Scale(86);
+            int markerCenterX = UpdatePalette.Scale(45);
             int marker = UpdatePalette.Scale(26);
             using (Pen connector = new Pen(Color.FromArgb(55, 165, 185, 213), 1.5f))
             {
-                // Despite their names, x is the top of the first marker, firstY is the vertical
-                // distance between markers and stepGap is the horizontal centre of the marker
-                // column. The connector therefore runs straight down from the centre of marker 0
-                // to the centre of marker 2.
-                g.DrawLine(connector, stepGap, x + marker / 2, stepGap, x + firstY * 2 + marker / 2);
+                // The connector runs straight down from the centre of marker 0 to the centre of
+                // marker 2.
+                g.DrawLine(connector, markerCenterX, firstY + marker / 2, markerCenterX, firstY + stepGap * 2 + marker / 2);
             }
             for (int i = 0; i < 3; i++)
             {
-                int y = x + firstY * i;
+                int y = firstY + stepGap * i;
                 // Steps before currentStep show a check, the current one is highlighted, and later
                 // ones show their number.
                 bool active = i == currentStep;
                 bool complete = i < currentStep;
-                Rectangle markerBox = new Rectangle(stepGap - marker / 2, y, marker, marker);
+                Rectangle markerBox = new Rectangle(markerCenterX - marker / 2, y, marker, marker);
                 Color fill = active ? UpdatePalette.Accent : complete ? Color.FromArgb(49, 103, 110) : UpdatePalette.NavyRaised;
                 Color border = active ? Color.FromArgb(145, 247, 221) : complete ? Color.FromArgb(91, 208, 180) : Color.FromArgb(79, 103, 137);
                 using (SolidBrush markerFill = new SolidBrush(fill))
@@ -467,8 +465,8 @@ namespace BraroTec.Zenviza.Updater
             panel.Controls.Add(inner);
             Label heading = NewLabel(text.Heading, language, 28f, FontStyle.Bold, UpdatePalette.TextPrimary, 42, 38, 648, 60);
             inner.Controls.Add(heading);
-            Label body1 = NewLabel(text.Body, language, 15f, FontStyle.Regular, UpdatePalette.TextSecondary, 42, 110, 648, 78);
-            inner.Controls.Add(body1);
+            Label bodyText = NewLabel(text.Body, language, 15f, FontStyle.Regular, UpdatePalette.TextSecondary, 42, 110, 648, 78);
+            inner.Controls.Add(bodyText);
             UpdateSurfacePanel versionPanel = new UpdateSurfacePanel();
             versionPanel.Location = new Point(UpdatePalette.Scale(42), UpdatePalette.Scale(210));
             versionPanel.Size = new Size(UpdatePalette.Scale(648), UpdatePalette.Scale(116));

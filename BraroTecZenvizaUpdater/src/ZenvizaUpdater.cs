@@ -25,10 +25,9 @@ namespace BraroTec.Zenviza.Updater
             // Lower-casing and turning '_' into '-' lets "ZH_TW", "Ko-KR" and native names such as
             // "Русский" match the lists below.
             var raw = (value ?? "").Trim().ToLowerInvariant().Replace('_', '-');
-            var normalized = raw.Replace('_', '-');
             // Only Traditional Chinese is recognised. "zh", "zh-cn" and any other unlisted tag
             // return "", so callers move on to the next source.
-            if (normalized == "zh-tw" || normalized == "zh-hant-tw" || normalized == "繁體中文") return "zh-TW";
+            if (raw == "zh-tw" || raw == "zh-hant-tw" || raw == "繁體中文") return "zh-TW";
             if (raw == "ru" || raw == "ru-ru" || raw == "russian" || raw == "русский") return "ru";
             if (raw == "vi" || raw == "vi-vn" || raw == "vn" || raw == "vietnamese" || raw == "tiếng việt") return "vi";
             if (raw == "ko" || raw == "ko-kr" || raw == "kr" || raw == "korean" || raw == "한국어") return "ko";

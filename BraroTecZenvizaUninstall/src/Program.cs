@@ -225,7 +225,7 @@ namespace BraroTec.Zenviza.Uninstall
             }
 
             string markerText = File.ReadAllText(marker, Encoding.UTF8);
-            bool validMarker = markerText.IndexOf("BraroTec for Zenviza", StringComparison.OrdinalIgnoreCase) >= 0 || markerText.IndexOf(LegacyProductName, StringComparison.OrdinalIgnoreCase) >= 0;
+            bool validMarker = markerText.IndexOf(ProductName, StringComparison.OrdinalIgnoreCase) >= 0 || markerText.IndexOf(LegacyProductName, StringComparison.OrdinalIgnoreCase) >= 0;
             if (!validMarker ||
                 markerText.IndexOf("preserve-outside-install-root", StringComparison.OrdinalIgnoreCase) < 0)
             {
@@ -411,7 +411,7 @@ namespace BraroTec.Zenviza.Uninstall
                 StringBuilder builder = new StringBuilder();
                 builder.AppendLine("{");
                 builder.AppendLine("  \"status\": \"PASS\",");
-                builder.AppendLine("  \"revision\": \"SUPPORT01\",");
+                builder.AppendLine("  \"revision\": \"" + BuildRevision + "\",");
                 builder.AppendLine("  \"install_scope\": \"per-machine\",");
                 builder.AppendLine("  \"program_root_only\": true,");
                 builder.AppendLine("  \"preserve_user_data\": true,");
@@ -422,7 +422,7 @@ namespace BraroTec.Zenviza.Uninstall
                 builder.AppendLine("  \"localized_premium_chrome\": true,");
                 builder.AppendLine("  \"expanded_non_clipping_layout\": true,");
                 builder.AppendLine("  \"dpi_safe_custom_paint\": true,");
-                builder.AppendLine("  \"customer_facing_version\": \"1.1.9\",");
+                builder.AppendLine("  \"customer_facing_version\": \"" + PublicVersion + "\",");
                 builder.AppendLine("  \"developer_revision_hidden_from_ui\": true,");
                 builder.AppendLine("  \"native_windows_ui_typography\": true,");
                 builder.AppendLine("  \"dpi_layout_normalized\": true,");

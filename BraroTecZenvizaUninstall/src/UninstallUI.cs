@@ -38,10 +38,10 @@ namespace BraroTec.Zenviza.Uninstall
                 if (display == null) return 1f;
 
                 Rectangle work = display.WorkingArea;
-                float frame = Math.Max(0f, (float)SystemInformation.FrameBorderSize.Width * 2f);
+                float frame = Math.Max(0f, SystemInformation.FrameBorderSize.Width * 2f);
                 float chrome = Math.Max(0f,
-                    (float)SystemInformation.CaptionHeight +
-                    ((float)SystemInformation.FrameBorderSize.Height * 2f));
+                    SystemInformation.CaptionHeight +
+                    (SystemInformation.FrameBorderSize.Height * 2f));
 
                 const float logicalWidth = 900f;
                 const float logicalHeight = 560f;
@@ -51,8 +51,8 @@ namespace BraroTec.Zenviza.Uninstall
                 // 1334x681, which gives a width scale of 1.482 and a height scale of 1.216. The
                 // height scale wins, so the result is 1.216. On a 1920x1040 area the smaller ratio
                 // is about 1.77, which is capped at 1.42.
-                float usableWidth = Math.Max(1f, (float)work.Width - frame - horizontalMargin);
-                float usableHeight = Math.Max(1f, (float)work.Height - chrome - verticalMargin);
+                float usableWidth = Math.Max(1f, work.Width - frame - horizontalMargin);
+                float usableHeight = Math.Max(1f, work.Height - chrome - verticalMargin);
                 float widthScale = usableWidth / logicalWidth;
                 float heightScale = usableHeight / logicalHeight;
                 float available = Math.Min(widthScale, heightScale);
@@ -314,7 +314,7 @@ namespace BraroTec.Zenviza.Uninstall
                 // panel height changes.
                 TextRenderer.DrawText(graphics, "BraroTec", label, new Rectangle(UninstallPalette.Scale(34), Height - UninstallPalette.Scale(78), Width - UninstallPalette.Scale(68), UninstallPalette.Scale(24)), Color.FromArgb(174, 194, 222),
                     TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
-                TextRenderer.DrawText(graphics, "Zenviza  ·  Version 1.1.9", body, new Rectangle(UninstallPalette.Scale(34), Height - UninstallPalette.Scale(52), Width - UninstallPalette.Scale(68), UninstallPalette.Scale(24)), Color.FromArgb(174, 194, 222),
+                TextRenderer.DrawText(graphics, Program.PublicVersionLabel, body, new Rectangle(UninstallPalette.Scale(34), Height - UninstallPalette.Scale(52), Width - UninstallPalette.Scale(68), UninstallPalette.Scale(24)), Color.FromArgb(174, 194, 222),
                     TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
             }
             using (Pen line = new Pen(Color.FromArgb(80, UninstallPalette.Accent)))
@@ -438,7 +438,7 @@ namespace BraroTec.Zenviza.Uninstall
             eyebrow.Location = new Point(UninstallPalette.Scale(34), UninstallPalette.Scale(34));
             eyebrow.Size = new Size(UninstallPalette.Scale(550), UninstallPalette.Scale(24));
             eyebrow.Font = UninstallTypography.Create(language, 13f, FontStyle.Bold);
-            eyebrow.ForeColor = Color.FromArgb(143, 41, 64);
+            eyebrow.ForeColor = UninstallPalette.DangerStart;
             eyebrow.Text = text.ConfirmEyebrow; main.Controls.Add(eyebrow);
             Label heading = new Label();
             heading.Location = new Point(UninstallPalette.Scale(32), UninstallPalette.Scale(68));

@@ -72,11 +72,9 @@ namespace BraroTec.ReleaseLauncher
             bool ownsInstance = false;
             try
             {
-                bool created = false;
-                // Local\ scopes the name to the current logon session. When created is false this
-                // thread does not own the mutex and must wait for it below.
-                instanceMutex = new Mutex(true, MutexName, out created);
-                ownsInstance = created;
+                // Local\ scopes the name to the current logon session. When ownsInstance is false
+                // this thread does not own the mutex and must wait for it below.
+                instanceMutex = new Mutex(true, MutexName, out ownsInstance);
                 if (!ownsInstance)
                 {
                     if (BringExistingProductWindowToFront())
@@ -367,7 +365,6 @@ namespace BraroTec.ReleaseLauncher
                     // With output redirected, the untimed WaitForExit also waits for both streams
                     // to reach their end. The exit line is therefore written after every [OUT] and
                     // [ERR] line.
-                    process.WaitForExit();
                     process.WaitForExit();
                     lock (logLock) log.WriteLine("[{0:yyyy-MM-dd HH:mm:ss}] Exit code: {1}", DateTime.Now, process.ExitCode);
                     return process.ExitCode;

@@ -277,7 +277,7 @@ namespace BraroTec.Zenviza.Setup
             var graphics = e.Graphics;
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
-            var emScale = graphics.DpiX;
+            var dpi = graphics.DpiX;
             var rect = ClientRectangle;
             using (var background = new LinearGradientBrush(
                 rect,
@@ -288,9 +288,9 @@ namespace BraroTec.Zenviza.Setup
             }
 
             using (var tealGlow = new SolidBrush(Color.FromArgb(28, InstallerPalette.Accent)))
-            using (var coralGlow = new SolidBrush(Color.FromArgb(22, InstallerPalette.Accent2))) {
-                graphics.FillEllipse(tealGlow, InstallerPalette.ScaleRect(emScale, -92, -72, 270, 270));
-                graphics.FillEllipse(coralGlow, InstallerPalette.ScaleRect(emScale, 128, 430, 250, 250));
+            using (var blueGlow = new SolidBrush(Color.FromArgb(22, InstallerPalette.Accent2))) {
+                graphics.FillEllipse(tealGlow, InstallerPalette.ScaleRect(dpi, -92, -72, 270, 270));
+                graphics.FillEllipse(blueGlow, InstallerPalette.ScaleRect(dpi, 128, 430, 250, 250));
             }
             using (var topLine = new Pen(Color.FromArgb(120, InstallerPalette.Accent), 1)) {
                 graphics.DrawLine(topLine, 0, 0, Width, 0);
@@ -299,7 +299,7 @@ namespace BraroTec.Zenviza.Setup
             InstallerBrandArtwork.Draw(
                 graphics,
                 logoImage,
-                InstallerPalette.ScaleRect(emScale, 30, 26, 240, 66));
+                InstallerPalette.ScaleRect(dpi, 30, 26, 240, 66));
 
             // Width is floored at 1 so a very narrow panel still yields a valid rectangle. The
             // same floor applies to the text and footer rectangles below.
@@ -399,7 +399,7 @@ namespace BraroTec.Zenviza.Setup
                     TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
                 TextRenderer.DrawText(
                     graphics,
-                    "Zenviza  ·  Version 1.1.9",
+                    "Zenviza  ·  " + Program.PublicVersionLabel,
                     footerVersionFont,
                     new Rectangle(InstallerPalette.Scale(30), footerTop + InstallerPalette.Scale(42), Math.Max(1, Width - InstallerPalette.Scale(60)), InstallerPalette.Scale(22)),
                     Color.FromArgb(152, 176, 210),

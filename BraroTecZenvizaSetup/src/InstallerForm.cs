@@ -192,7 +192,7 @@ namespace BraroTec.Zenviza.Setup {
             footerVersion.Size = new Size(InstallerPalette.Scale(180), InstallerPalette.Scale(24));
             footerVersion.ForeColor = InstallerPalette.TextMuted;
             footerVersion.Font = InstallerTypography.Create(selectedLanguage, 13F);
-            footerVersion.Text = "BraroTec — Zenviza  1.1.9";
+            footerVersion.Text = Program.ProductName + "  " + Program.PublicVersion;
             footerPanel.Controls.Add(footerVersion);
 
             backButton = new PremiumButton(PremiumButtonKind.Secondary);
@@ -273,10 +273,7 @@ namespace BraroTec.Zenviza.Setup {
             optionsBody = CreateBody(optionsPage, 42, 92, 648, 58);
             versionTitle = CreateFieldLabel(optionsPage, 42, 157);
             versionValue = CreateFieldValue(optionsPage, 230, 157, 460);
-            // The setup version "1.1.9" is repeated as a literal in the footer, the maintenance
-            // info, the update heading, the fresh-install info and the ready summary. All of them
-            // have to change together.
-            versionValue.Text = "1.1.9";
+            versionValue.Text = Program.PublicVersion;
 
             locationTitle = CreateFieldLabel(optionsPage, 42, 211);
             locationValue = new TextBox();
@@ -636,7 +633,7 @@ namespace BraroTec.Zenviza.Setup {
             return text.InstalledVersionLabel + text.SummarySeparator +
                 InstalledVersionText() + Environment.NewLine +
                 text.SetupVersionLabel + text.SummarySeparator +
-                "1.1.9" + Environment.NewLine +
+                Program.PublicVersion + Environment.NewLine +
                 text.InstallLocationLabel + text.SummarySeparator +
                 (existingInstallation.InstallDirectory ?? InstallerEngine.PreferredInstallDirectory);
         }
@@ -667,7 +664,7 @@ namespace BraroTec.Zenviza.Setup {
                 welcomeHeading.Text = string.Format(
                     CultureInfo.CurrentCulture,
                     text.UpdateHeading,
-                    "1.1.9"
+                    Program.PublicVersion
                 );
                 welcomeBody.Text = text.UpdateBody;
                 welcomeInfoTitle.Text = text.CurrentInstallInfoTitle;
@@ -704,7 +701,7 @@ namespace BraroTec.Zenviza.Setup {
                 // refreshes only the ready summary, because RefreshReadySummary is the only
                 // handler on TextChanged.
                 welcomeInfoBody.Text = locationValue.Text + Environment.NewLine +
-                    "Version 1.1.9" + Environment.NewLine + text.UserDataPreserved;
+                    Program.PublicVersionLabel + Environment.NewLine + text.UserDataPreserved;
                 ApplyFreshOperationCopy();
             }
 
@@ -776,7 +773,7 @@ namespace BraroTec.Zenviza.Setup {
         /// in ValidateInstallLocation.
         /// </summary>
         private void RefreshReadySummary() {
-            readySummary.Text = text.VersionLabel + "\r\n    1.1.9\r\n\r\n" +
+            readySummary.Text = text.VersionLabel + "\r\n    " + Program.PublicVersion + "\r\n\r\n" +
                 text.InstallLocationLabel + "\r\n    " + locationValue.Text.Trim() + "\r\n\r\n" +
                 text.LanguageLabel + text.SummarySeparator + LocalizedText.Autonym(selectedLanguage) + "\r\n" +
                 text.DesktopSummaryLabel + text.SummarySeparator + (desktopShortcut.Checked ? text.DesktopEnabled : text.DesktopDisabled);
@@ -819,7 +816,7 @@ namespace BraroTec.Zenviza.Setup {
             if (pageIndex == 0) {
                 Text = text.LanguageWindowTitle;
                 headerEyebrow.Text = text.LanguageEyebrow;
-                headerTitle.Text = "BraroTec — Zenviza";
+                headerTitle.Text = Program.ProductName;
                 headerSubtitle.Text = "01 / 06";
             } else {
                 Text = text.WindowTitle;

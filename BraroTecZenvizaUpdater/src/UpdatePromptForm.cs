@@ -420,8 +420,8 @@ namespace BraroTec.Zenviza.Updater
             footer.Controls.Add(footerBorder);
             // When the running version equals the latest, only that version is shown. Otherwise
             // the text reads "current → latest".
-            Label local = NewLabel("BraroTec — Zenviza · " + (VersionUtil.Compare(currentVersion, manifest.LatestVersion) == 0 ? manifest.LatestVersion : currentVersion + " → " + manifest.LatestVersion), language, 13f, FontStyle.Regular, UpdatePalette.TextMuted, 34, 35, 360, 24);
-            footer.Controls.Add(local);
+            Label identity = NewLabel("BraroTec — Zenviza · " + (VersionUtil.Compare(currentVersion, manifest.LatestVersion) == 0 ? manifest.LatestVersion : currentVersion + " → " + manifest.LatestVersion), language, 13f, FontStyle.Regular, UpdatePalette.TextMuted, 34, 35, 360, 24);
+            footer.Controls.Add(identity);
 
             UpdatePremiumButton update = new UpdatePremiumButton(UpdateButtonKind.Primary);
             update.Text = text.Update;

@@ -89,8 +89,7 @@ namespace BraroTec.Zenviza.Updater
         {
             try
             {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(
-                    @"Software\Microsoft\Windows\CurrentVersion\Uninstall\BraroTec.Zenviza", false))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Program.UninstallRegistryPath, false))
                     if (key != null)
                     {
                         // A missing value makes GetValue return null, and Convert.ToString(null)

@@ -13,8 +13,8 @@ namespace BraroTec.Zenviza.Uninstall
     internal static class Program
     {
         /// <summary>
-        /// Must match the marker text check in ValidateInstallRoot and the shortcut and self-test
-        /// names.
+        /// The name the marker check in ValidateInstallRoot looks for, and one of the shortcut and
+        /// self-test names.
         /// </summary>
         internal const string ProductName = "BraroTec for Zenviza";
 
